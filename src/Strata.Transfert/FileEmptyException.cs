@@ -1,0 +1,11 @@
+using System;
+
+namespace Bribedor.Transfert
+{
+    public class FileEmptyException : Exception
+    {
+        public FileEmptyException (string msg) : base(msg) 
+        {
+        }
+    }
+}
