@@ -16,4 +16,5 @@ grep -q 'media1.mediastore.example' /etc/hosts || echo '127.0.0.1 media1.mediast
 
 mkdir -p /run/sshd
 ssh-keygen -A
-pgrep -x sshd >/dev/null || /usr/sbin/sshd -o ListenAddress=127.0.0.1 -o Port=22 -o PasswordAuthentication=yes
+# Le port est essayé plutôt que pgrep, qui compte aussi les sshd zombies.
+(: < /dev/tcp/127.0.0.1/22) 2>/dev/null || /usr/sbin/sshd -o ListenAddress=127.0.0.1 -o Port=22 -o PasswordAuthentication=yes
