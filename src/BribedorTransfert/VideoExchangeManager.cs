@@ -45,7 +45,7 @@ namespace Bribedor.Transfert
             if (e!= null && e.Direction == Enums.Direction.Upload)
             {
                 string filename = Path.GetFileName(e.FullPath);
-                bool result = ClientXChange.Deplacer(e.FullPath, GetCheminDossierMatch() + filename);
+                bool result = ClientXChange.Deplacer(e.FullPath, e.FullPath.Substring(0, e.FullPath.LastIndexOf("/temp/") + 1) + filename);
 
                 if (result && TransferComplete != null)
                 {

@@ -118,7 +118,8 @@ namespace Bribedor.Transfert
                     _session.Close();
                 }
 
-                Exception(null, new ExceptionEventArgs("Déplacer fichier", "", ex.Message, (int)CodesErreur.DEPLACEMENT_FICHIER));
+                if (Exception != null)
+                    Exception(null, new ExceptionEventArgs("Déplacer fichier", "", ex.Message, (int)CodesErreur.DEPLACEMENT_FICHIER));
                 return false;
             }
         }
@@ -133,7 +134,7 @@ namespace Bribedor.Transfert
 
                 if (_session.Opened)
                 {
-                    _session.ExecuteCommand("cp " + QuoteShell(path1) + " " + QuoteShell(path2));
+                    _session.ExecuteCommand("cp " + QuoteShell(path1) + " " + QuoteShell(path2)).Check();
 
                     _session.Close();
 
@@ -149,7 +150,8 @@ namespace Bribedor.Transfert
                     _session.Close();
                 }
 
-                Exception(null, new ExceptionEventArgs("Copier fichier", "", ex.Message, (int)CodesErreur.COPIER_FICHIER));
+                if (Exception != null)
+                    Exception(null, new ExceptionEventArgs("Copier fichier", "", ex.Message, (int)CodesErreur.COPIER_FICHIER));
             }
         }
 
@@ -188,7 +190,8 @@ namespace Bribedor.Transfert
                     _session.Close();
                 }
 
-                Exception(null, new ExceptionEventArgs("Supprimer fichier", "", ex.Message, (int)CodesErreur.DEPLACEMENT_FICHIER));
+                if (Exception != null)
+                    Exception(null, new ExceptionEventArgs("Supprimer fichier", "", ex.Message, (int)CodesErreur.DEPLACEMENT_FICHIER));
                 return false;
             }
         }
@@ -239,7 +242,8 @@ namespace Bribedor.Transfert
                     _session.Close();
                 }
 
-                Exception(null, new ExceptionEventArgs("Listing fichiers", directory, ex.Message, (int)CodesErreur.LISTING_FICHIER));
+                if (Exception != null)
+                    Exception(null, new ExceptionEventArgs("Listing fichiers", directory, ex.Message, (int)CodesErreur.LISTING_FICHIER));
             }
 
 
@@ -275,7 +279,8 @@ namespace Bribedor.Transfert
                     _session.Close();
                 }
 
-                Exception(null, new ExceptionEventArgs("Taille fichier", file, ex.Message, (int)CodesErreur.TAILLE_FICHIER));
+                if (Exception != null)
+                    Exception(null, new ExceptionEventArgs("Taille fichier", file, ex.Message, (int)CodesErreur.TAILLE_FICHIER));
             }
 
             return result;
@@ -302,7 +307,8 @@ namespace Bribedor.Transfert
                     _session.Close();
                 }
 
-                Exception(null, new ExceptionEventArgs("Vérifier si fichier existe", file, ex.Message, (int)CodesErreur.FICHIER_INTROUVABLE));
+                if (Exception != null)
+                    Exception(null, new ExceptionEventArgs("Vérifier si fichier existe", file, ex.Message, (int)CodesErreur.FICHIER_INTROUVABLE));
             }
 
             return result;
@@ -314,7 +320,8 @@ namespace Bribedor.Transfert
 
             if (ReglesTransfert != null && ReglesTransfert.FichierConforme(_fichierInfo) == false)
             {
-                Exception(null, new ExceptionEventArgs("Upload", _fichierInfo.Nom, "", ReglesTransfert.Erreurs));
+                if (Exception != null)
+                    Exception(null, new ExceptionEventArgs("Upload", _fichierInfo.Nom, "", ReglesTransfert.Erreurs));
                 return;
             }
 
@@ -337,7 +344,7 @@ namespace Bribedor.Transfert
                         OverwriteMode = OverwriteMode.Resume
                     };
 
-                    _session.PutFiles(localfile, destination, removeFiles: false, options: transferOptions);
+                    _session.PutFiles(localfile, destination, removeFiles: false, options: transferOptions).Check();
                     uploaded = true;
                     _stopwatch.Stop();
                     _session.Close();
@@ -366,7 +373,8 @@ namespace Bribedor.Transfert
                 if (_fichierInfo != null)
                     fichier = _fichierInfo.Nom;
 
-                Exception(null, new ExceptionEventArgs("Upload", fichier, ex.Message, (int)CodesErreur.PROBLEME_CONNEXION));
+                if (Exception != null)
+                    Exception(null, new ExceptionEventArgs("Upload", fichier, ex.Message, (int)CodesErreur.PROBLEME_CONNEXION));
             }
         }
 
@@ -380,7 +388,7 @@ namespace Bribedor.Transfert
 
                 if (_session.Opened)
                 {
-                    _session.ExecuteCommand("for f in $(ls -v " + QuoteShell(path1) + "/*); do cat \"$f\"; done > " + QuoteShell(path2));
+                    _session.ExecuteCommand("for f in $(ls -v " + QuoteShell(path1) + "/*); do cat \"$f\"; done > " + QuoteShell(path2)).Check();
 
                     _session.Close();
 
@@ -396,7 +404,8 @@ namespace Bribedor.Transfert
                     _session.Close();
                 }
 
-                Exception(null, new ExceptionEventArgs("Combiner fichier", "", ex.Message, (int)CodesErreur.COMBINER_FICHIER));
+                if (Exception != null)
+                    Exception(null, new ExceptionEventArgs("Combiner fichier", "", ex.Message, (int)CodesErreur.COMBINER_FICHIER));
             }
         }
 
@@ -434,7 +443,7 @@ namespace Bribedor.Transfert
                         TransferMode = TransferMode.Binary
                     };
 
-                    _session.GetFiles(fichieronline, localfile, removeFiles: false, options: transferOptions);
+                    _session.GetFiles(fichieronline, localfile, removeFiles: false, options: transferOptions).Check();
 
                     _stopwatch.Stop();
 
@@ -457,7 +466,8 @@ namespace Bribedor.Transfert
                 if (_fichierInfo != null)
                     fichier = _fichierInfo.Nom;
 
-                Exception(null, new ExceptionEventArgs("Download", fichier, ex.Message, (int)CodesErreur.PROBLEME_CONNEXION));
+                if (Exception != null)
+                    Exception(null, new ExceptionEventArgs("Download", fichier, ex.Message, (int)CodesErreur.PROBLEME_CONNEXION));
             }
         }
 
@@ -485,7 +495,8 @@ namespace Bribedor.Transfert
                 if (_fichierInfo != null)
                     fichier = _fichierInfo.Nom;
 
-                Exception(null, new ExceptionEventArgs("Delete", fichier, ex.Message, (int)CodesErreur.PROBLEME_CONNEXION));
+                if (Exception != null)
+                    Exception(null, new ExceptionEventArgs("Delete", fichier, ex.Message, (int)CodesErreur.PROBLEME_CONNEXION));
             }
         }
 

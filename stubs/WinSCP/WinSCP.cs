@@ -76,6 +76,25 @@ namespace WinSCP
         public List<RemoteFileInfo> Files { get; set; }
     }
 
+    // Résultat de PutFiles, GetFiles et ExecuteCommand : l'échec y est gardé, et Check le lève.
+    public class OperationResult
+    {
+        Exception _echec;
+
+        internal OperationResult(Exception echec)
+        {
+            _echec = echec;
+        }
+
+        public void Check()
+        {
+            if (_echec != null)
+            {
+                throw _echec;
+            }
+        }
+    }
+
     public class Session : IDisposable
     {
         ConnectionInfo _connexion;
@@ -154,58 +173,73 @@ namespace WinSCP
             RemoveFile(path);
         }
 
-        public void ExecuteCommand(string command)
+        public OperationResult ExecuteCommand(string command)
         {
             using (SshClient ssh = new SshClient(_connexion))
             {
                 ssh.Connect();
                 SshCommand commande = ssh.RunCommand(command);
 
-                if (commande.ExitStatus != 0)
-                {
-                    throw new InvalidOperationException(commande.Error);
-                }
+                return new OperationResult(commande.ExitStatus != 0 ? new InvalidOperationException(commande.Error) : null);
             }
         }
 
-        public void PutFiles(string localPath, string remotePath, bool removeFiles = false, TransferOptions options = null)
+        public OperationResult PutFiles(string localPath, string remotePath, bool removeFiles = false, TransferOptions options = null)
         {
-            long existant = _sftp.Exists(remotePath) ? _sftp.GetAttributes(remotePath).Size : 0;
-
-            using (FileStream source = File.OpenRead(localPath))
+            try
             {
-                long debut = Reprise(options, existant, source.Length);
+                long existant = _sftp.Exists(remotePath) ? _sftp.GetAttributes(remotePath).Size : 0;
 
-                using (Stream cible = _sftp.Open(remotePath, debut > 0 ? FileMode.Append : FileMode.Create, FileAccess.Write))
+                using (FileStream source = File.OpenRead(localPath))
                 {
-                    Transferer(source, cible, debut);
+                    long debut = Reprise(options, existant, source.Length);
+
+                    using (Stream cible = _sftp.Open(remotePath, debut > 0 ? FileMode.Append : FileMode.Create, FileAccess.Write))
+                    {
+                        Transferer(source, cible, debut);
+                    }
+                }
+
+                if (removeFiles)
+                {
+                    File.Delete(localPath);
                 }
             }
-
-            if (removeFiles)
+            catch (Exception ex)
             {
-                File.Delete(localPath);
+                return new OperationResult(ex);
             }
+
+            return new OperationResult(null);
         }
 
-        public void GetFiles(string remotePath, string localPath, bool removeFiles = false, TransferOptions options = null)
+        public OperationResult GetFiles(string remotePath, string localPath, bool removeFiles = false, TransferOptions options = null)
         {
-            long existant = File.Exists(localPath) ? new FileInfo(localPath).Length : 0;
-
-            using (Stream source = _sftp.OpenRead(remotePath))
+            try
             {
-                long debut = Reprise(options, existant, source.Length);
+                long existant = File.Exists(localPath) ? new FileInfo(localPath).Length : 0;
 
-                using (FileStream cible = new FileStream(localPath, debut > 0 ? FileMode.Append : FileMode.Create, FileAccess.Write))
+                using (Stream source = _sftp.OpenRead(remotePath))
                 {
-                    Transferer(source, cible, debut);
+                    long debut = Reprise(options, existant, source.Length);
+
+                    using (FileStream cible = new FileStream(localPath, debut > 0 ? FileMode.Append : FileMode.Create, FileAccess.Write))
+                    {
+                        Transferer(source, cible, debut);
+                    }
+                }
+
+                if (removeFiles)
+                {
+                    _sftp.Delete(remotePath);
                 }
             }
-
-            if (removeFiles)
+            catch (Exception ex)
             {
-                _sftp.Delete(remotePath);
+                return new OperationResult(ex);
             }
+
+            return new OperationResult(null);
         }
 
         // Avec OverwriteMode.Resume, une cible plus courte que la source est continuée ; sinon elle est remplacée.

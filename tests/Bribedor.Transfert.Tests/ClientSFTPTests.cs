@@ -4,6 +4,9 @@ using System.IO;
 using Bribedor.Transfert.Enums;
 using Xunit;
 
+// Les classes de test créent les mêmes dossiers du serveur : en parallèle, deux créations se croiseraient.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Bribedor.Transfert.Tests
 {
     // Les tests parlent au serveur SFTP local (stubs/serveur-sftp.sh) et lisent son disque pour vérifier.
@@ -180,11 +183,18 @@ namespace Bribedor.Transfert.Tests
         [Fact]
         public void Erreurs_SignaleesParLEvenementException()
         {
-            Assert.False(_client.Deplacer(_dossier + "absent.mp4", _dossier + "b.mp4"));
-            _client.Download(_dossier + "absent.mp4", Path.Combine(Path.GetTempPath(), Outils.Unique()));
-            _client.Copy(_dossier + "absent.mp4", _dossier + "copie.mp4");
+            string distant = Envoyer("morceaux/1", "un");
+            _termines.Clear();
 
-            Assert.Equal(new[] { (int)CodesErreur.DEPLACEMENT_FICHIER, (int)CodesErreur.PROBLEME_CONNEXION, (int)CodesErreur.COPIER_FICHIER }, _erreurs.ConvertAll(e => e.CodeErreur));
+            Assert.False(_client.Deplacer(_dossier + "absent.mp4", _dossier + "b.mp4"));
+            Assert.False(Outils.Client().Deplacer(_dossier + "absent.mp4", _dossier + "b.mp4"));
+            _client.Download(_dossier + "absent.mp4", Path.Combine(Path.GetTempPath(), Outils.Unique()));
+            _client.Download(distant, Path.Combine(Path.GetTempPath(), Outils.Unique(), "video.mp4"));
+            _client.Upload(Outils.Fichier("a.mp4", "a"), "/etc/" + Outils.Unique() + ".mp4");
+            _client.Copy(_dossier + "absent.mp4", _dossier + "copie.mp4");
+            _client.CombineFile(_dossier + "morceaux", _dossier + "absent/video.mp4");
+
+            Assert.Equal(new[] { (int)CodesErreur.DEPLACEMENT_FICHIER, (int)CodesErreur.PROBLEME_CONNEXION, (int)CodesErreur.PROBLEME_CONNEXION, (int)CodesErreur.PROBLEME_CONNEXION, (int)CodesErreur.COPIER_FICHIER, (int)CodesErreur.COMBINER_FICHIER }, _erreurs.ConvertAll(e => e.CodeErreur));
             Assert.Empty(_termines);
         }
     }

@@ -32,14 +32,16 @@ namespace Bribedor.Transfert.Tests
 
             _manager.Upload(Outils.Fichier("a.mp4", "a"));
             _manager.UploadToDest(Outils.Fichier("b.mp4", "b"), _chemin + "/b.mp4");
+            _manager.UploadToDest(Outils.Fichier("d.mp4", "d"), _chemin + "/autre/d.mp4");
             _manager.UploadAndCopyWeb(Outils.Fichier("local.mp4", "c"), _chemin + "/c.mp4", _login);
 
             Assert.Equal("a", File.ReadAllText(_match + "a.mp4"));
             Assert.Equal("b", File.ReadAllText(_match + "b.mp4"));
             Assert.Equal("c", File.ReadAllText(_match + "c.mp4"));
+            Assert.Equal("d", File.ReadAllText(_match + "autre/d.mp4"));
             Assert.Empty(Directory.GetFiles(_match + "temp"));
             Assert.Equal("c", File.ReadAllText(Outils.Racine + "videoweb/" + _login + "/videos/c.mp4"));
-            Assert.Equal(3, _termines.Count);
+            Assert.Equal(4, _termines.Count);
         }
 
         [Fact]
