@@ -19,11 +19,11 @@ namespace Bribedor.Transfert
         public int Percent { get { return (int)(_percent * 100); } }
         public double Speed { get { return _speed; } }
 
-        public ProgressEventArgs(Direction drctn, long pstn, long ttlsz)
+        public ProgressEventArgs(Direction direction, long position, long totalSize)
         {
-            _direction = drctn;
-            _position = pstn;
-            _totalSize = ttlsz;
+            _direction = direction;
+            _position = position;
+            _totalSize = totalSize;
         }
 
         public void UpdatePercent(double percent)
