@@ -225,7 +225,7 @@ namespace Bribedor.Transfert
                             FichierInfo info = new FichierInfo();
                             info.CheminComplet = file.FullName;
                             info.Nom = file.Name;
-                            info.Extension = System.IO.Path.GetExtension(file.FullName);
+                            info.Extension = Path.GetExtension(file.FullName);
                             info.DerniereModification = file.LastWriteTime;
                             info.TailleTotale = file.Length;
                             fichieronline.Add(info);

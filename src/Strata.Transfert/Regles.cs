@@ -56,11 +56,7 @@ namespace Bribedor.Transfert
 
             if ( Extensions.Count() > 0)
             {
-                List<string> li = Extensions.Select(x => x.ToLowerInvariant()).ToList();
-
-                var result = li.Contains(fichier.Extension.ToLowerInvariant());
-
-                if (!result)
+                if (!Extensions.Select(x => x.ToLowerInvariant()).Contains(fichier.Extension.ToLowerInvariant()))
                 {
                     _erreurs = _erreurs + (int)CodesErreur.EXTENSION_NON_GEREE;
                 }
